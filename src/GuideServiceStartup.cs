@@ -14,7 +14,7 @@ namespace MovieMaker.GuideService
     /// </summary>
     public class GuideServiceStartup : IGuideService
     {
-        private GuideControl _guideViewControl;
+        private GuideContainer _guideViewControl;
 
         private Action _funBeforeRun;
 
