@@ -285,9 +285,10 @@ namespace MovieMaker.GuideService
             Init();
             _numGuidStep = 0;
             Container.Visibility = Visibility.Visible;
+            // Hooked before Next, so a Finish with no steps left removes the hook again.
+            AddWindowHook();
             // Step index is reset first, so Show always starts from the lowest step.
             Next();
-            AddWindowHook();
         }
 
         public bool Next()

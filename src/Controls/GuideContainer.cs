@@ -85,11 +85,11 @@ namespace MovieMaker.GuideService.Controls
                 return;
             }
 
-            _windowCloseBtn = TargetWindow.GetChildrenFindName<Button>("CloseWindBtn");
             // Works only when this canvas sits in a ContentPresenter inside a Grid; otherwise the
             // button stays out of the tree.
             if (VisualParent is ContentPresenter contentPresenter && contentPresenter.Parent is Grid grid)
             {
+                _windowCloseBtn = TargetWindow.GetChildrenFindName<Button>("CloseWindBtn");
                 _overlayGrid = grid;
                 _overlayGrid.Children.Add(CloseButton);
                 CloseButton.HorizontalAlignment = HorizontalAlignment.Right;
