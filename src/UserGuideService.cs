@@ -51,7 +51,7 @@ namespace MovieMaker.GuideService
         
         private const string GuideKeyName = "ProfessionalTrackUserGuide";
 
-        private IUserConfig _userConfig => MovieMaker.DependencyInjection.ApplicationServiceExtensions.GetService<IUserConfig>(Application.Current);
+        private IUserConfig _userConfig => Application.Current.GetService<IUserConfig>();
         
         /// <summary>
         /// 获取当前引导步骤，

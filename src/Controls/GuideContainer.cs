@@ -158,7 +158,6 @@ namespace MovieMaker.GuideService.Controls
         /// <returns></returns>
         public bool IsMousePointContainRect(MouseEventArgs eventArgs)
         {
-            Point translatePoint;
             // X of zero is read as "not measured yet", so a button at the window's left edge is
             // measured again on each call.
             if (_closeButtonRect.X == 0)
@@ -167,7 +166,7 @@ namespace MovieMaker.GuideService.Controls
                 _closeButtonRect = new Rect(pointWindow, new Size(CloseButton.Width, CloseButton.Height));
             }
 
-            translatePoint = eventArgs.GetPosition(TargetWindow);
+            Point translatePoint = eventArgs.GetPosition(TargetWindow);
 
             return _closeButtonRect.Contains(translatePoint);
         }

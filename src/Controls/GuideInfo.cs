@@ -33,14 +33,9 @@ namespace MovieMaker.GuideService.Controls
             {
                 // Changing Step registers the panel under the new number but does not remove the
                 // old key.
-                var step = e.NewValue;
-                if (step is int)
+                if (e.NewValue is int step && step >= 0)
                 {
-                    int stepTemp = (int)step;
-                    if (stepTemp >= 0)
-                    {
-                        UserGuideService.AddGuideInfo(stepTemp, guideInfo);
-                    }
+                    UserGuideService.AddGuideInfo(step, guideInfo);
                 }
             }
         }
