@@ -95,12 +95,12 @@ namespace MovieMaker.GuideService.Controls
                 CloseButton.HorizontalAlignment = HorizontalAlignment.Right;
                 //设置关闭按钮为可点击区域
                 WindowChrome.SetIsHitTestVisibleInChrome(CloseButton, true);
-                SetCloseBtnLayui();
+                SetCloseBtnLayout();
                 UploadUILayout();
             }
         }
 
-        private void SetCloseBtnLayui()
+        private void SetCloseBtnLayout()
         {
             Thickness thickness = new Thickness(0, 0, 5, 0);
             // Maximized windows need a wider inset to keep the button in the visible area.
@@ -142,7 +142,7 @@ namespace MovieMaker.GuideService.Controls
         /// </summary>
         public void UploadUILayoutAsync()
         {
-            SetCloseBtnLayui();
+            SetCloseBtnLayout();
             // The one-second delay lets the new panel lay out first; the update is marshalled back
             // to the UI thread.
             Task.Delay(1000).ContinueWith(t =>
